@@ -27,7 +27,7 @@ namespace MES.Framework.API.Services.WorkOrderSheet
             return _repository.ResolveAssetAsync(assetSlug);
         }
 
-        public Task<(DateTime productionDate, string shift, string crew)?> GetShiftInfoAsync(int shiftId)
+        public Task<(DateTime Date, string ShiftType, string ShiftLabel)?> GetShiftInfoAsync(int shiftId)
         {
             return _repository.GetShiftInfoAsync(shiftId);
         }

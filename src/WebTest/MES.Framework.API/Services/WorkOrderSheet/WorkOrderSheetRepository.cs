@@ -43,7 +43,7 @@ namespace MES.Framework.API.Services.WorkOrderSheet
             return null;
         }
 
-        public async Task<(DateTime productionDate, string shift, string crew)?> GetShiftInfoAsync(int shiftId)
+        public async Task<(DateTime Date, string ShiftType, string ShiftLabel)?> GetShiftInfoAsync(int shiftId)
         {
             var response = await ExecuteAsync("MES.GetShiftByParameters", new List<Parameter>
             {
