@@ -74,7 +74,7 @@ namespace QuestPDF.Fluent
         private readonly Container _header = new Container();
         private readonly Container _content = new Container();
         private readonly Container _footer = new Container();
-        private PageSize _size = PageSizes.A4;
+        private PageSize _size;
         private float _margin;
 
         public void Size(PageSize size) => _size = size;
@@ -166,7 +166,7 @@ namespace QuestPDF.Fluent
     {
         internal TableElement Table;
 
-        public void RelativeColumn(float width = 1) => Table.Columns.Add(width);
+        public void RelativeColumn(float width) => Table.Columns.Add(width);
     }
 
     /// <summary>
