@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Hosting;
@@ -60,6 +61,32 @@ public class WorkOrderSheetTests : IClassFixture<WebApplicationFactory<Program>>
         Assert.Equal("Invalid shiftId.", await response.Content.ReadAsStringAsync());
         Assert.Equal("http://mes.test", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
         Assert.Equal("true", response.Headers.GetValues("Access-Control-Allow-Credentials").Single());
+
+        // Program.Main itself, where the environment overrides appsettings.json.
+        var port = FreePort();
+        using var program = Process.Start(new ProcessStartInfo("dotnet", "MES.Framework.API.dll")
+        {
+            WorkingDirectory = AppContext.BaseDirectory,
+            RedirectStandardOutput = true,
+            Environment =
+            {
+                ["ASPNETCORE_URLS"] = $"http://localhost:{port}",
+                ["ConnectionStrings__MesDatabase"] = "Host=localhost;Port=1;Database=mes;Username=mes;Password=mes",
+            },
+        });
+        try
+        {
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            while (!(await program.StandardOutput.ReadLineAsync(timeout.Token)).Contains("Now listening on"))
+            {
+            }
+            var sheet = await new HttpClient().GetAsync($"http://localhost:{port}/api/work-order-sheet/7/weld-line-1");
+            Assert.Equal(HttpStatusCode.InternalServerError, sheet.StatusCode);
+        }
+        finally
+        {
+            program.Kill(entireProcessTree: true);
+        }
     }
 
     [Fact]
@@ -119,10 +146,7 @@ public class WorkOrderSheetTests : IClassFixture<WebApplicationFactory<Program>>
     [Fact]
     public async Task Logs_ArePushedToLokiLabelledWithTheApp()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = FreePort();
         using var factory = WithSetting("Serilog:LokiUrl", $"http://localhost:{port}");
         using var loki = new HttpListener();
         loki.Prefixes.Add($"http://localhost:{port}/");
@@ -144,6 +168,15 @@ public class WorkOrderSheetTests : IClassFixture<WebApplicationFactory<Program>>
         }
         while (!body.Contains("loki-check"));
         Assert.Contains("{\"stream\":{\"app\":\"dorvator-fab-api\"}", body);
+    }
+
+    private static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     private WebApplicationFactory<Program> WithSetting(string key, string value) =>

@@ -64,9 +64,9 @@ namespace MES.Framework.API
         private static IConfigurationRoot CreateConfiguration(string env)
         {
             return new ConfigurationBuilder()
-                .AddEnvironmentVariables()
                 .AddJsonFile("appsettings.json", optional: false, reloadOnChange: true)
                 .AddJsonFile($"appsettings.{env}.json", optional: true)
+                .AddEnvironmentVariables()
                 .Build();
         }
 
