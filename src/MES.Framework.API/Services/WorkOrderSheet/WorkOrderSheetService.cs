@@ -27,7 +27,7 @@ namespace MES.Framework.API.Services.WorkOrderSheet
             return _repository.ResolveAssetAsync(assetSlug);
         }
 
-        public Task<(DateTime Date, string ShiftType, string ShiftLabel)?> GetShiftInfoAsync(int shiftId)
+        public Task<(DateTime Date, string ShiftType, string Crew)?> GetShiftInfoAsync(int shiftId)
         {
             return _repository.GetShiftInfoAsync(shiftId);
         }

@@ -49,7 +49,7 @@ public class WorkOrderSheetController(
 
             // Build date/shift label
             var dateShiftLabel = shiftInfo.HasValue
-                ? $"{shiftInfo.Value.Item1:MM/dd/yyyy} | {shiftInfo.Value.Item2} - {shiftInfo.Value.Item3}"
+                ? $"{shiftInfo.Value.Date:MM/dd/yyyy} | {shiftInfo.Value.ShiftType} - {shiftInfo.Value.Crew}"
                 : $"Shift #{shiftId}";
 
             // Build PDF
@@ -61,7 +61,7 @@ public class WorkOrderSheetController(
             ms.Position = 0;
 
             var fileName = shiftInfo.HasValue
-                ? $"{asset.AssetName} - Work Orders - {shiftInfo.Value.Item1:MM-dd-yyyy} {shiftInfo.Value.Item2}-{shiftInfo.Value.Item3}.pdf"
+                ? $"{asset.AssetName} - Work Orders - {shiftInfo.Value.Date:MM-dd-yyyy} {shiftInfo.Value.ShiftType}-{shiftInfo.Value.Crew}.pdf"
                 : $"{asset.AssetName} - Work Orders.pdf";
 
             Response.Headers["Content-Disposition"] = $"inline; filename={fileName}";

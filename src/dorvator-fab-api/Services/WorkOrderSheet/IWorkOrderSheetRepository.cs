@@ -9,7 +9,7 @@ public interface IWorkOrderSheetRepository
 {
     Task<AssetInfo?> ResolveAssetAsync(string assetSlug);
 
-    Task<(DateTime Date, string ShiftType, string ShiftLabel)?> GetShiftInfoAsync(int shiftId);
+    Task<(DateTime Date, string ShiftType, string Crew)?> GetShiftInfoAsync(int shiftId);
 
     Task<List<WorkOrderSheetRow>> GetWorkOrdersAsync(int assetId, int shiftId);
 

@@ -12,7 +12,7 @@ public interface IWorkOrderSheetService
 {
     Task<AssetInfo?> ResolveAssetAsync(string assetSlug);
 
-    Task<(DateTime Date, string ShiftType, string ShiftLabel)?> GetShiftInfoAsync(int shiftId);
+    Task<(DateTime Date, string ShiftType, string Crew)?> GetShiftInfoAsync(int shiftId);
 
     Task<List<WorkOrderSheetRow>> GetPendingWorkOrdersAsync(int assetId, int shiftId);
 

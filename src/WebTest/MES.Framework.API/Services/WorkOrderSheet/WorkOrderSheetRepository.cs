@@ -43,7 +43,7 @@ namespace MES.Framework.API.Services.WorkOrderSheet
             return null;
         }
 
-        public async Task<(DateTime Date, string ShiftType, string ShiftLabel)?> GetShiftInfoAsync(int shiftId)
+        public async Task<(DateTime Date, string ShiftType, string Crew)?> GetShiftInfoAsync(int shiftId)
         {
             var response = await ExecuteAsync("MES.GetShiftByParameters", new List<Parameter>
             {
