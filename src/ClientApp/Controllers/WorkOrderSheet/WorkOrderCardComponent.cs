@@ -7,7 +7,7 @@ namespace MES.Framework.API.Components.WorkOrderSheet
 {
     /// <summary>
     /// Composable component that renders a single work order card
-    /// with field-type-specific fields.
+    /// with asset-type-specific fields.
     /// </summary>
     public class WorkOrderCardComponent : IComponent
     {
@@ -77,12 +77,12 @@ namespace MES.Framework.API.Components.WorkOrderSheet
                         if (_assetType == AssetType.Clip)
                         {
                             // Clip: just AMOUNT TO PROCESS
-                            table.Cell().Background("#F0F0F0").BorderTop(1).BorderColor(BorderColor).Padding(Pad)
-                                .Text("AMOUNT TO PROCESS:").FontSize(6.5f).Bold();
+                            table.Cell().Background(LabelBg).BorderTop(1).BorderColor(BorderColor).Padding(Pad)
+                                .Text("AMOUNT TO PROCESS:").FontSize(LabelFontSize).Bold();
                             table.Cell().BorderTop(1).BorderColor(BorderColor).Padding(Pad)
-                                .Text(_wo.Quantity.HasValue ? $"{_wo.Quantity.Value:N0} pcs." : "").FontSize(7);
+                                .Text(_wo.Quantity.HasValue ? $"{_wo.Quantity.Value:N0} pcs." : "").FontSize(FontSize);
                             table.Cell().ColumnSpan(4).BorderTop(1).BorderColor(BorderColor).Padding(Pad)
-                                .Text("").FontSize(7);
+                                .Text("").FontSize(FontSize);
                         }
                         else
                         {
@@ -97,10 +97,10 @@ namespace MES.Framework.API.Components.WorkOrderSheet
                                 ? (int)Math.Ceiling((double)_wo.Quantity.Value / bundleCountField.Value) : 0;
 
                             // Top-left: dynamic label/value
-                            table.Cell().Background("#F0F0F0").BorderTop(1).BorderColor(BorderColor).Padding(Pad)
-                                .Text(bundleCountLabel + ":").FontSize(6.5f).Bold();
+                            table.Cell().Background(LabelBg).BorderTop(1).BorderColor(BorderColor).Padding(Pad)
+                                .Text(bundleCountLabel + ":").FontSize(LabelFontSize).Bold();
                             table.Cell().BorderTop(1).BorderColor(BorderColor).Padding(Pad)
-                                .Text(bundleCountField > 0 ? $"{bundleCountField} pcs." : "").FontSize(7);
+                                .Text(bundleCountField > 0 ? $"{bundleCountField} pcs." : "").FontSize(FontSize);
 
                             // TOTAL BUNDLES label as a stacked column spanning 2 rows
                             table.Cell().ColumnSpan(2).RowSpan(2)
@@ -109,8 +109,8 @@ namespace MES.Framework.API.Components.WorkOrderSheet
                                 .Padding(Pad)
                                 .Column(tbLabel =>
                                 {
-                                    tbLabel.Item().AlignRight().Text("Total Bundles").FontSize(6.5f).Bold();
-                                    tbLabel.Item().AlignRight().Text("to Process:").FontSize(6.5f).Bold();
+                                    tbLabel.Item().AlignRight().Text("Total Bundles").FontSize(LabelFontSize).Bold();
+                                    tbLabel.Item().AlignRight().Text("to Process:").FontSize(LabelFontSize).Bold();
                                 });
 
                             // Right: bold total bundles spanning 2 rows
@@ -122,9 +122,9 @@ namespace MES.Framework.API.Components.WorkOrderSheet
 
                             // Bottom-left: AMOUNT TO PROCESS
                             table.Cell().Background(LabelBg).Padding(Pad)
-                                .Text("AMOUNT TO PROCESS:").FontSize(6.5f).Bold();
+                                .Text("AMOUNT TO PROCESS:").FontSize(LabelFontSize).Bold();
                             table.Cell().Padding(Pad)
-                                .Text(_wo.Quantity.HasValue ? $"{_wo.Quantity.Value:N0} pcs." : "").FontSize(7);
+                                .Text(_wo.Quantity.HasValue ? $"{_wo.Quantity.Value:N0} pcs." : "").FontSize(FontSize);
                         }
                     });
                 });
